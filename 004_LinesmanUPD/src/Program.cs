@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Windows.Forms;
+
+namespace LinesmanUPD
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            Console.WriteLine("プログラムアップデートを開始します・・・・・");
+            if (args.Length < 2)
+            {
+                MessageBox.Show("パラメータがありません");
+                Environment.Exit(-1);
+            }
+            String path = args[0].Replace("\"", "");
+            String path2 = args[1].Replace("\"", "");
+            try
+            {
+                System.Net.WebClient wc = new System.Net.WebClient();
+                Console.WriteLine("モジュールリスト取得中・・・・・");
+                string[] mods = wc.DownloadString(path + path2 + "/update.txt").Replace("\r", "").Split('\n');
+                List<string> list = new List<string>();
+                String basedir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "/";
+                String basedirFull = System.IO.Path.GetFullPath(basedir);
+                try
+                {
+                    foreach (string mod in mods)
+                    {
+                        string mod2 = mod.Trim();
+                        if ("" != mod2)
+                        {
+                            String target = System.IO.Path.GetFullPath(basedir + mod2);
+                            if (!target.StartsWith(basedirFull, StringComparison.OrdinalIgnoreCase) || target.Length == basedirFull.Length)
+                            {
+                                continue;
+                            }
+                            Console.WriteLine("『" + mod2 + "』更新中・・・・・");
+                            try
+                            {
+                                System.IO.File.Delete(basedir + mod2 + ".old");
+                                System.IO.File.Move(basedir + mod2, basedir + mod2 + ".old");
+                            }
+                            catch (Exception e) { }
+                            list.Add(basedir + mod2);
+                            wc.DownloadFile(path + path2 + "/" + mod2, basedir + mod2);
+                        }
+                    }
+                }
+                catch (Exception e2)
+                {
+                    MessageBox.Show("エラーが発生しましたROLLBACK(" + e2.Message + ")");
+                    foreach (string li in list)
+                    {
+                        try
+                        {
+                            System.IO.File.Delete(li);
+                            System.IO.File.Move(li + ".old", li);
+                        }
+                        catch(Exception e) { }
+                    }
+                }
+                System.Diagnostics.Process.Start(basedir + "LinesMan.exe");
+            }
+            catch (Exception e2)
+            {
+                MessageBox.Show("エラーが発生しましたNETWORK(" + e2.Message + ")");
+            }
+        }
+    }
+}
