@@ -7,8 +7,8 @@ namespace Clean12
         static void Main(string[] args)
         {
             if (args.Length == 0) { Console.WriteLine("パラメータがありません"); Environment.Exit(-1); }
-            // Trailing backslash needed for plain concatenation.
-            string dir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "\\";
+            // Trailing separator needed for plain concatenation.
+            string dir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + System.IO.Path.DirectorySeparatorChar;
 
             // Name is appended unchecked, so "..\" or a rooted path can reach outside this folder;
             // delete errors are ignored.
