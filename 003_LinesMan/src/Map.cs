@@ -1,3 +1,4 @@
+using System.Windows.Input;
 using GMap.NET.WindowsPresentation;
 
 namespace LinesMan
@@ -9,5 +10,14 @@ namespace LinesMan
         /// sets it.
         /// </summary>
         public long ElapsedMilliseconds;
+
+        /// <summary>
+        /// Ends the map's pending right-button drag through its own mouse-up handling; called once
+        /// the right-click dialog on the car icon has closed.
+        /// </summary>
+        public void MouseUp133()
+        {
+            OnMouseUp(new MouseButtonEventArgs(Mouse.PrimaryDevice, 0, MouseButton.Right));
+        }
     }
 }

@@ -697,6 +697,34 @@ namespace LinesMan
       }
       return true;
     }
+    /// <summary>
+    /// Winding test over a polygon whose last point repeats the first, with x = Lng and y = Lat.
+    /// Returns 1 when p is inside, 0 when outside.
+    /// </summary>
+    public int InOut(List<GMap.NET.PointLatLng> polygon, GMap.NET.PointLatLng p)
+    {
+      double rad;
+      double eps = 0.0005;//判定補正値
+      POINTD q, Pa, Pb;
+
+      q.x = p.Lng;
+      q.y = p.Lat;
+      rad = 0;
+
+      for (int i = 0; i < polygon.Count - 1; i++)
+      {
+        Pa.x = polygon[i].Lng;
+        Pa.y = polygon[i].Lat;
+        Pb.x = polygon[i + 1].Lng;
+        Pb.y = polygon[i + 1].Lat;
+        rad += GetAngle2P(q, Pa, Pb);
+      }
+      if (Math.Abs(rad) < eps)
+      {
+        return 0;
+      }
+      return 1;
+    }
     private double EARTH_R = 6.37813700e6;//6378137[m]  
     private double PI = 3.1415926535;//π（円周率）
 

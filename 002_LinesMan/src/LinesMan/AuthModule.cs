@@ -9,6 +9,14 @@ namespace LinesMan
 {
     class AuthModule
     {
+        // startCheck の戻り値
+        public const int REG_HWNG = -1;     // MACアドレス不一致
+        public const int REG_NOLIC = -2;    // 認証NG
+        public const int ERR_PRINT = -3;    // 例外（メッセージ表示済み）
+        public const int AUTH = 1;          // 認証OK
+        public const int REG_NODATA = 2;    // Timeout（登録済みだが応答なし）
+        public const int UPD_AVAL = 3;      // アップデートあり（startCheck は返さない）
+
         private string connStr = "http://authserver.example/authmgr/";
 
         public AuthModule()
