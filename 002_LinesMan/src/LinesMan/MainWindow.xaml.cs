@@ -2503,6 +2503,7 @@ namespace LinesMan
             }
 
             Img.Tag = IC;
+            Img.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(image_MouseLBDown);
             iconMarker.Tag = "ICO_" + Lay;
             iconMarker.Shape = Img;
             iconMarker.Offset = new System.Windows.Point(-22, -40);
