@@ -69,31 +69,6 @@ namespace LinesMan
             return table;
         }
 
-        // レイヤの TITLE を付け替える
-        public static void Rename(IEnumerable<string> titles, Func<string, string> newTitle)
-        {
-            string strConn = "Data Source=" + Properties.Settings.Default.DataPath + "LM.DB";
-            using (SQLiteConnection conn = new SQLiteConnection(strConn))
-            {
-                conn.Open();
-                using (SQLiteTransaction tr = conn.BeginTransaction())
-                {
-                    foreach (string title in titles)
-                    {
-                        using (SQLiteCommand Com = conn.CreateCommand())
-                        {
-                            Com.CommandText = "update SHOT set TITLE = @NEWTITLE where TITLE = @TITLE";
-                            Com.Parameters.Add(new SQLiteParameter("@NEWTITLE", newTitle(title)));
-                            Com.Parameters.Add(new SQLiteParameter("@TITLE", title));
-                            Com.ExecuteNonQuery();
-                        }
-                    }
-                    tr.Commit();
-                }
-                conn.Close();
-            }
-        }
-
         // 写真フォルダをファイルごと削除する
         public static void Delete(string path)
         {
@@ -112,9 +87,29 @@ namespace LinesMan
             {
                 return;
             }
+            // 選択したレイヤの TITLE に "_DEL_" を付ける（復元で元に戻す）
+            string strConn = "Data Source=" + Properties.Settings.Default.DataPath + "LM.DB";
             try
             {
-                Rename(listBox.SelectedItems.Cast<string>().ToList(), t => DEL + t);
+                using (SQLiteConnection conn = new SQLiteConnection(strConn))
+                {
+                    conn.Open();
+                    using (SQLiteTransaction tr = conn.BeginTransaction())
+                    {
+                        foreach (string title in listBox.SelectedItems)
+                        {
+                            using (SQLiteCommand Com = conn.CreateCommand())
+                            {
+                                Com.CommandText = "update SHOT set TITLE = @NEWTITLE where TITLE = @TITLE";
+                                Com.Parameters.Add(new SQLiteParameter("@NEWTITLE", DEL + title));
+                                Com.Parameters.Add(new SQLiteParameter("@TITLE", title));
+                                Com.ExecuteNonQuery();
+                            }
+                        }
+                        tr.Commit();
+                    }
+                    conn.Close();
+                }
             }
             catch (Exception ex)
             {
