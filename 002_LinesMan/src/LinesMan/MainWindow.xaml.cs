@@ -291,6 +291,7 @@ namespace LinesMan
 
                 try
                 {
+                    Directory.CreateDirectory(Properties.Settings.Default.DataPath);
                     using (SQLiteConnection Con = new SQLiteConnection(ConStr))
                     {
                         Con.Open();
