@@ -65,9 +65,8 @@ namespace LinesMan
     // 2020.09.20
     public override int GetHashCode()
     {
-      // Uses the low 16 bits of Shut's file time. An unset Shut (DateTime default) makes
-      // ToFileTimeUtc throw.
-      return ((int)(Shut.ToFileTimeUtc() & 0xFFFF));
+      // Hashes partname, as Equals compares it.
+      return partname.GetHashCode();
     }
 
     public bool Equals(PMark other)

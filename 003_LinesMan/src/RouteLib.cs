@@ -347,12 +347,12 @@ namespace LinesMan
     {
       // 同じ点が引数で入ってきたらfalseを返す .
       // ※ 同じ点が入ってくると交点を求める計算ができなくなるのでここではじいています。
-      if (x11 == x21 && y11 == y21 && x12 == y22 && y12 == y22)
+      if (x11 == x21 && y11 == y21 && x12 == x22 && y12 == y22)
       {
         return false;
       }
 
-      if (x11 == x22 && y11 == y22 && x12 == y21 && y12 == y21)
+      if (x11 == x22 && y11 == y22 && x12 == x21 && y12 == y21)
       {
         return false;
       }
@@ -412,19 +412,19 @@ namespace LinesMan
         else
         {
           // A vertical or horizontal segment has zero width on one axis, so its strict range test
-          // on that axis is dropped.
+          // on that axis is dropped, for the second segment too when the first crosses it square.
           if (x11 == x12)
           {
-            if (minx2 < c && miny1 < d && miny2 < d &&
-                maxx2 > c && maxy1 > d && maxy2 > d)
+            if (minx2 < c && miny1 < d && (y21 == y22 || miny2 < d) &&
+                maxx2 > c && maxy1 > d && (y21 == y22 || maxy2 > d))
             {
               return true;
             }
           }
           else if (y11 == y12)
           {
-            if (minx1 < c && minx2 < c && miny2 < d &&
-                maxx1 > c && maxx2 > c && maxy2 > d)
+            if (minx1 < c && (x21 == x22 || minx2 < c) && miny2 < d &&
+                maxx1 > c && (x21 == x22 || maxx2 > c) && maxy2 > d)
             {
               return true;
             }
@@ -549,9 +549,9 @@ namespace LinesMan
         // even when p is rejected below.
         abc1 = abc2;
         // 交点が近ければそれを採用
-        if ((Math.Abs(p.Lat - Gmrk[i+0].Lat) < dist*2 &&  Math.Abs(p.Lng - Gmrk[i + 0].Lng) < dist*2)
+        if ((Math.Abs(p.Lat - Gmrk[i+0].Lat) < Math.Abs(dist)*2 &&  Math.Abs(p.Lng - Gmrk[i + 0].Lng) < Math.Abs(dist)*2)
           ||
-          (Math.Abs(p.Lat - Gmrk[i + 1].Lat) < dist*2 && Math.Abs(p.Lng - Gmrk[i + 1].Lng) < dist*2))
+          (Math.Abs(p.Lat - Gmrk[i + 1].Lat) < Math.Abs(dist)*2 && Math.Abs(p.Lng - Gmrk[i + 1].Lng) < Math.Abs(dist)*2))
         {
           Pmrk.Add(p);
           continue;

@@ -64,6 +64,20 @@ public class RouteTests
         Assert.Equal(0.999, result[1].Lng, 9);
         Assert.Equal(1, result[2].Lat, 9);
         Assert.Equal(0.999, result[2].Lng, 9);
+
+        // To the right: south of the first leg and east of the second.
+        Assert.True(rb.ParaLine(bent, -0.001, result));
+        Assert.Equal(-0.001, result[1].Lat, 9);
+        Assert.Equal(1.001, result[1].Lng, 9);
+    }
+
+    [Fact]
+    public void CrossLineFindsASquareCrossingEitherWayRound()
+    {
+        RouteLib rb = new RouteLib();
+        // x = 2 from y 0 to 4, and y = 1 from x 0 to 5.
+        Assert.True(rb.CrossLine(2, 0, 2, 4, 0, 1, 5, 1));
+        Assert.True(rb.CrossLine(0, 1, 5, 1, 2, 0, 2, 4));
     }
 
     [Fact]
