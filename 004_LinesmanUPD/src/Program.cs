@@ -43,7 +43,11 @@ namespace LinesmanUPD
                                 System.IO.File.Move(basedir + mod2, basedir + mod2 + ".old");
                             }
                             catch (Exception e) { }
-                            list.Add(basedir + mod2);
+                            // A module that could not be moved aside has no backup, so the rollback leaves it be.
+                            if (!System.IO.File.Exists(basedir + mod2))
+                            {
+                                list.Add(basedir + mod2);
+                            }
                             wc.DownloadFile(path + path2 + "/" + mod2, basedir + mod2);
                         }
                     }
