@@ -218,20 +218,27 @@ namespace LinesMan
 
                 string strSql = "select * from BOOKMARK";
 
-                using (SQLiteConnection conn = new SQLiteConnection(strConn))
+                try
                 {
-                    using (SQLiteDataAdapter adapter = new SQLiteDataAdapter(strSql, conn))
+                    using (SQLiteConnection conn = new SQLiteConnection(strConn))
                     {
-                        // The command builder generates the UPDATE and DELETE statements from the
-                        // select. That requires BOOKMARK to have a primary key or unique column in
-                        // the result.
-                        using (SQLiteCommandBuilder builder = new SQLiteCommandBuilder(adapter))
+                        using (SQLiteDataAdapter adapter = new SQLiteDataAdapter(strSql, conn))
                         {
-                            // Update sends only rows whose state has changed, here the one renamed
-                            // row.
-                            adapter.Update(Books);
+                            // The command builder generates the UPDATE and DELETE statements from the
+                            // select. That requires BOOKMARK to have a primary key or unique column in
+                            // the result.
+                            using (SQLiteCommandBuilder builder = new SQLiteCommandBuilder(adapter))
+                            {
+                                // Update sends only rows whose state has changed, here the one renamed
+                                // row.
+                                adapter.Update(Books);
+                            }
                         }
                     }
+                }
+                catch (Exception ex)
+                {
+                    System.Windows.MessageBox.Show(ex.Message);
                 }
 
                 // Reloading rebuilds the list with the new name and resets all row states.
@@ -254,15 +261,22 @@ namespace LinesMan
             string strPath = Properties.Settings.Default.DataPath + "LM.DB";
             string strConn = "Data Source=" + strPath;
 
-            using (SQLiteConnection conn = new SQLiteConnection(strConn))
+            try
             {
-                using (SQLiteDataAdapter adapter = new SQLiteDataAdapter(strSql, conn))
+                using (SQLiteConnection conn = new SQLiteConnection(strConn))
                 {
-                    using (SQLiteCommandBuilder builder = new SQLiteCommandBuilder(adapter))
+                    using (SQLiteDataAdapter adapter = new SQLiteDataAdapter(strSql, conn))
                     {
-                        adapter.Update(Books);
+                        using (SQLiteCommandBuilder builder = new SQLiteCommandBuilder(adapter))
+                        {
+                            adapter.Update(Books);
+                        }
                     }
                 }
+            }
+            catch (Exception ex)
+            {
+                System.Windows.MessageBox.Show(ex.Message);
             }
 
             Window_Initialized(sender, e);

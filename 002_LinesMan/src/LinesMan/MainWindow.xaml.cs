@@ -615,7 +615,7 @@ namespace LinesMan
 
                 if (dlg.ShowDialog() == true)
                 {
-                    using (Stream stream = File.OpenWrite(dlg.FileName))
+                    using (Stream stream = File.Create(dlg.FileName))
                     {
                         pngBitmapEncoder1.Save(stream);
                     }
@@ -1176,13 +1176,12 @@ namespace LinesMan
                                 Con.Close();
                             }
 
+                            System.Windows.MessageBox.Show(this, "ビューアーを作成しました");
                         }
                         catch (Exception ex)
                         {
                             System.Windows.MessageBox.Show(this, "システム作成時に問題が発生しました" + ex.Message);
                         }
-
-                        System.Windows.MessageBox.Show(this, "ビューアーを作成しました");
                     }
                 }
                 dialog.Dispose();
@@ -1200,6 +1199,11 @@ namespace LinesMan
         {
             //ドロップされたディレクトリの取得
             string[] s1 = (string[])e.Data.GetData(System.Windows.DataFormats.FileDrop, false);
+            // 写真フォルダ以外（ファイルや文字列）は登録しない
+            if (null == s1 || false == Directory.Exists(s1[0]))
+            {
+                return;
+            }
             RegNewData(s1[0]);
             // 取り込んだファイル名の記録
             Properties.Settings.Default.ReadPath = s1[0];
@@ -1439,35 +1443,28 @@ namespace LinesMan
                                             "" == targetDT || null == targetDT)
                                         {
                                             System.Windows.MessageBox.Show("不正なデータです", "DROP", MessageBoxButton.OK);
-                                            using (SQLiteConnection Con2 = new SQLiteConnection(ConStr))
+                                            // 登録途中の行はこの接続のトランザクションの中にある
+                                            using (SQLiteCommand Com = Con.CreateCommand())
                                             {
-                                                using (SQLiteCommand Com = Con2.CreateCommand())
+                                                try
                                                 {
-                                                    try
-                                                    {
-                                                        Con2.Open();
-                                                        Com.CommandText = "delete SHOT where TITLE = @title";
-                                                        Com.Parameters.Add(new SQLiteParameter("@title", "@DEL@" + DistDir));
-                                                        Com.ExecuteNonQuery();
-                                                        Layers.Delete(Properties.Settings.Default.DataPath + DistDir);
-                                                    }
-                                                    catch (Exception /* ex */)
-                                                    {
-                                                    }
-                                                    finally
-                                                    {
-                                                        Con2.Close();
-                                                    }
+                                                    Com.CommandText = "delete from SHOT where TITLE = @title";
+                                                    Com.Parameters.Add(new SQLiteParameter("@title", DistDir));
+                                                    Com.ExecuteNonQuery();
+                                                    Layers.Delete(Properties.Settings.Default.DataPath + DistDir);
+                                                }
+                                                catch (Exception ex)
+                                                {
+                                                    System.Windows.MessageBox.Show(ex.Message, "DROP", MessageBoxButton.OK);
                                                 }
                                             }
 
                                             prog.Visibility = System.Windows.Visibility.Hidden;
                                             DoEvents();
-                                            DialogResult = true;
                                             Con.Close();
                                             return;
                                         }
-                                        string[] nks = upp.Split('-');
+                                        string[] nks = Path.GetFileName(upp).Split('-');
                                         {
                                             using (SQLiteCommand Com = Con.CreateCommand())
                                             {
@@ -2160,15 +2157,15 @@ namespace LinesMan
                                     newPN[0] = 'G';
                                 }
 
-                                drC["PHOTO_NAME"] = nameList[CurID] = newPN.ToString();
                                 File.Move(Properties.Settings.Default.DataPath + PhotoGrp.Text + "\\" + pn,
                                     Properties.Settings.Default.DataPath + PhotoGrp.Text + "\\" + newPN);
+                                drC["PHOTO_NAME"] = nameList[CurID] = newPN.ToString();
 
                                 da.Update(dt);
                             }
-                            catch (Exception /* ex */)
+                            catch (Exception ex)
                             {
-
+                                System.Windows.MessageBox.Show(this, ex.Message);
                             }
 
                             // データを更新したので再表示
@@ -2341,23 +2338,25 @@ namespace LinesMan
                     bool? DResult = st.ShowDialog();
                     if (DResult.HasValue ? DResult.Value : true)
                     {
+                        double lOFS = double.Parse(st.lOFS.Text);
+                        double rOFS = double.Parse(st.rOFS.Text);
                         Properties.Settings.Default.DataPath = st.DataPath.Text;
                         Properties.Settings.Default.pinA = st.pinA.Text;
                         Properties.Settings.Default.pinB = st.pinB.Text;
                         Properties.Settings.Default.pinC = st.pinC.Text;
                         Properties.Settings.Default.pinD = st.pinD.Text;
                         Properties.Settings.Default.pinM = st.pinM.Text;
-                        Properties.Settings.Default.LOFS = double.Parse(st.lOFS.Text);
-                        Properties.Settings.Default.ROFS = double.Parse(st.rOFS.Text);
+                        Properties.Settings.Default.LOFS = lOFS;
+                        Properties.Settings.Default.ROFS = rOFS;
                         Properties.Settings.Default.Save();
 
                         isFirstActive = true;
                         RibbonWindow_Activated(null, null);
                     }
                 }
-                catch (Exception /* er */ )
+                catch (Exception er)
                 {
-
+                    System.Windows.MessageBox.Show(this, er.Message);
                 }
             }
             else if (RName == "SUPPORT")
@@ -3561,12 +3560,12 @@ namespace LinesMan
                     {
                     }
                 }
-            }
 
-            int dn = KPCombo.Items.IndexOf(KPCombo.Text);
-            if (-1 != dn)
-            {
-                KPCombo.Items.RemoveAt(dn);
+                int dn = KPCombo.Items.IndexOf(KPCombo.Text);
+                if (-1 != dn)
+                {
+                    KPCombo.Items.RemoveAt(dn);
+                }
             }
         }
 
