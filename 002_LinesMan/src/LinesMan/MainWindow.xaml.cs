@@ -2341,6 +2341,10 @@ namespace LinesMan
                         double lOFS = double.Parse(st.lOFS.Text);
                         double rOFS = double.Parse(st.rOFS.Text);
                         Properties.Settings.Default.DataPath = st.DataPath.Text;
+                        if (!Properties.Settings.Default.DataPath.EndsWith("\\"))
+                        {
+                            Properties.Settings.Default.DataPath += "\\";
+                        }
                         Properties.Settings.Default.pinA = st.pinA.Text;
                         Properties.Settings.Default.pinB = st.pinB.Text;
                         Properties.Settings.Default.pinC = st.pinC.Text;
