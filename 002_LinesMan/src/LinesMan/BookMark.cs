@@ -224,13 +224,13 @@ namespace LinesMan
                     {
                         using (SQLiteDataAdapter adapter = new SQLiteDataAdapter(strSql, conn))
                         {
-                            // The command builder generates the UPDATE and DELETE statements from the
-                            // select. That requires BOOKMARK to have a primary key or unique column in
-                            // the result.
+                            // The command builder generates the UPDATE and DELETE statements from
+                            // the select. That requires BOOKMARK to have a primary key or unique
+                            // column in the result.
                             using (SQLiteCommandBuilder builder = new SQLiteCommandBuilder(adapter))
                             {
-                                // Update sends only rows whose state has changed, here the one renamed
-                                // row.
+                                // Update sends only rows whose state has changed, here the one
+                                // renamed row.
                                 adapter.Update(Books);
                             }
                         }
