@@ -861,14 +861,14 @@ namespace LinesMan
 
                                         using (ExifReader reader = new ExifReader(fileInfo.FullName))
                                         {
-                                            double[] latitude;
-                                            if (reader.GetTagValue<double[]>(ExifTags.GPSLatitude, out latitude))
+                                            double[] dms;
+                                            if (reader.GetTagValue<double[]>(ExifTags.GPSLatitude, out dms))
                                             {
-                                                currLat = latitude[0] + latitude[1] / 60 + latitude[2] / 3600;
+                                                currLat = dms[0] + dms[1] / 60 + dms[2] / 3600;
                                             }
-                                            if (reader.GetTagValue<double[]>(ExifTags.GPSLongitude, out latitude))
+                                            if (reader.GetTagValue<double[]>(ExifTags.GPSLongitude, out dms))
                                             {
-                                                currLng = latitude[0] + latitude[1] / 60 + latitude[2] / 3600;
+                                                currLng = dms[0] + dms[1] / 60 + dms[2] / 3600;
                                             }
                                         }
 
@@ -1301,15 +1301,15 @@ namespace LinesMan
 
                         foreach (FileInfo fileInfo in dInfo.GetFiles())
                         {
-                            int s1 = -1;
-                            int s2 = -1;
+                            int LV1 = -1;
+                            int LV2 = -1;
                             DoEvents();
                             if (204800 >= fileInfo.Length)
                             {
                                 continue;
                             }
 
-                            int LV1 = -1, LV2 = -1, RV1 = -1, RV2 = -1;
+                            int RV1 = -1, RV2 = -1;
                             double currLat = 0d;
                             double currLng = 0d;
                             double currAlt = 0d;
@@ -1326,14 +1326,14 @@ namespace LinesMan
                                 {
                                     using (ExifReader reader = new ExifReader(upp))
                                     {
-                                        double[] latitude;
-                                        if (reader.GetTagValue<double[]>(ExifTags.GPSLatitude, out latitude))
+                                        double[] dms;
+                                        if (reader.GetTagValue<double[]>(ExifTags.GPSLatitude, out dms))
                                         {
-                                            currLat = latitude[0] + latitude[1] / 60 + latitude[2] / 3600;
+                                            currLat = dms[0] + dms[1] / 60 + dms[2] / 3600;
                                         }
-                                        if (reader.GetTagValue<double[]>(ExifTags.GPSLongitude, out latitude))
+                                        if (reader.GetTagValue<double[]>(ExifTags.GPSLongitude, out dms))
                                         {
-                                            currLng = latitude[0] + latitude[1] / 60 + latitude[2] / 3600;
+                                            currLng = dms[0] + dms[1] / 60 + dms[2] / 3600;
                                         }
                                         double altitude;
                                         reader.GetTagValue<double>(ExifTags.GPSAltitude, out altitude);
@@ -1344,7 +1344,7 @@ namespace LinesMan
                                         object xP;
                                         if (reader.GetTagValue<object>(ExifTags.Rating, out xP))
                                         {
-                                            s1 = s2 = System.Convert.ToInt32(MainWindow.RenderTag(xP));
+                                            LV1 = LV2 = System.Convert.ToInt32(MainWindow.RenderTag(xP));
                                         }
 
                                         string rng;
@@ -1355,11 +1355,11 @@ namespace LinesMan
                                             {
                                                 if ("" == rngs[0])
                                                 {
-                                                    s1 = s2 = -1;
+                                                    LV1 = LV2 = -1;
                                                 }
                                                 else
                                                 {
-                                                    s1 = s2 = System.Convert.ToInt32(rngs[0]);
+                                                    LV1 = LV2 = System.Convert.ToInt32(rngs[0]);
                                                 }
 
                                                 if ("" == rngs[1])
@@ -1373,16 +1373,16 @@ namespace LinesMan
                                             }
                                         }
 
-                                        if (-1 == RV2 && -1 == s1)
+                                        if (-1 == RV2 && -1 == LV1)
                                         {
-                                            s1 = s2 = 0;
+                                            LV1 = LV2 = 0;
                                         }
 
-                                        if (s1 == 0)
+                                        if (LV1 == 0)
                                         {
-                                            s1 = LaneFWD;
+                                            LV1 = LaneFWD;
                                         }
-                                        LaneFWD = s1;
+                                        LaneFWD = LV1;
 
                                         if (RV1 == 0)
                                         {
@@ -1475,8 +1475,8 @@ namespace LinesMan
                                                 Com.Parameters.Add(new SQLiteParameter("@LANE_NUM", DbType.AnsiString));
                                                 Com.Parameters.Add(new SQLiteParameter("@PHOTO_NAME", fileInfo.Name));
                                                 Com.Parameters.Add(new SQLiteParameter("@LABEL", nks.Length == 2 ? nks[1].Replace(".jpg", "").Replace(".jpeg","") : ""));
-                                                Com.Parameters.Add(new SQLiteParameter("@LV1", s1));
-                                                Com.Parameters.Add(new SQLiteParameter("@LV2", s2));
+                                                Com.Parameters.Add(new SQLiteParameter("@LV1", LV1));
+                                                Com.Parameters.Add(new SQLiteParameter("@LV2", LV2));
                                                 Com.Parameters.Add(new SQLiteParameter("@RV1", RV1));
                                                 Com.Parameters.Add(new SQLiteParameter("@RV2", RV2));
                                                 Com.Parameters.Add(new SQLiteParameter("@X", currLng));
@@ -2108,7 +2108,7 @@ namespace LinesMan
 
             bool? result = wndD.ShowDialog();
 
-            MainMap.MouseUp133();
+            MainMap.EndRightButtonDrag();
             if (result.HasValue ? result.Value : true)
             {
                 DataRow drC = null;

@@ -15,7 +15,7 @@ namespace LinesMan
         /// Ends the map's pending right-button drag through its own mouse-up handling; called once
         /// the right-click dialog on the car icon has closed.
         /// </summary>
-        public void MouseUp133()
+        public void EndRightButtonDrag()
         {
             OnMouseUp(new MouseButtonEventArgs(Mouse.PrimaryDevice, 0, MouseButton.Right));
         }
