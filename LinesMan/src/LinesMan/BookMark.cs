@@ -165,9 +165,9 @@ namespace LinesMan
                         {
                             adapter.Fill(Books);
 
-                            foreach (System.Data.DataRow ace in Books.Rows)
+                            foreach (System.Data.DataRow row in Books.Rows)
                             {
-                                listBox.Items.Add(ace["name"]);
+                                listBox.Items.Add(row["name"]);
                             }
 
 
