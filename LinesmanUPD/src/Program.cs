@@ -14,13 +14,13 @@ namespace LinesmanUPD
                 MessageBox.Show("パラメータがありません");
                 Environment.Exit(-1);
             }
-            String path = args[0].Replace("\"", "");
-            String path2 = args[1].Replace("\"", "");
+            String baseUrl = args[0].Replace("\"", "");
+            String version = args[1].Replace("\"", "");
             try
             {
                 System.Net.WebClient wc = new System.Net.WebClient();
                 Console.WriteLine("モジュールリスト取得中・・・・・");
-                string[] mods = wc.DownloadString(path + path2 + "/update.txt").Replace("\r", "").Split('\n');
+                string[] mods = wc.DownloadString(baseUrl + version + "/update.txt").Replace("\r", "").Split('\n');
                 List<string> list = new List<string>();
                 String basedir = System.IO.Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + "/";
                 String basedirFull = System.IO.Path.GetFullPath(basedir);
@@ -28,27 +28,27 @@ namespace LinesmanUPD
                 {
                     foreach (string mod in mods)
                     {
-                        string mod2 = mod.Trim();
-                        if ("" != mod2)
+                        string module = mod.Trim();
+                        if ("" != module)
                         {
-                            String target = System.IO.Path.GetFullPath(basedir + mod2);
+                            String target = System.IO.Path.GetFullPath(basedir + module);
                             if (!target.StartsWith(basedirFull, StringComparison.OrdinalIgnoreCase) || target.Length == basedirFull.Length)
                             {
                                 continue;
                             }
-                            Console.WriteLine("『" + mod2 + "』更新中・・・・・");
+                            Console.WriteLine("『" + module + "』更新中・・・・・");
                             try
                             {
-                                System.IO.File.Delete(basedir + mod2 + ".old");
-                                System.IO.File.Move(basedir + mod2, basedir + mod2 + ".old");
+                                System.IO.File.Delete(basedir + module + ".old");
+                                System.IO.File.Move(basedir + module, basedir + module + ".old");
                             }
                             catch (Exception e) { }
                             // A module that could not be moved aside has no backup, so the rollback leaves it be.
-                            if (!System.IO.File.Exists(basedir + mod2))
+                            if (!System.IO.File.Exists(basedir + module))
                             {
-                                list.Add(basedir + mod2);
+                                list.Add(basedir + module);
                             }
-                            wc.DownloadFile(path + path2 + "/" + mod2, basedir + mod2);
+                            wc.DownloadFile(baseUrl + version + "/" + module, basedir + module);
                         }
                     }
                 }
