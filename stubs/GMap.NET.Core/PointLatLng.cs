@@ -14,12 +14,6 @@ namespace GMap.NET
             Lng = lng;
         }
 
-        /// <summary>The third value (BookMark passes 0) is not kept.</summary>
-        public PointLatLng(double lat, double lng, double alt)
-            : this(lat, lng)
-        {
-        }
-
         public override string ToString()
         {
             return string.Format(CultureInfo.InvariantCulture, "{{Lat={0}, Lng={1}}}", Lat, Lng);

@@ -289,9 +289,9 @@ namespace LinesMan
             {
                 // The casts to double require REAL column values. A value stored as an integer
                 // comes back as Int64 and the unboxing throws.
-                mainWindow.MainMap.Position = new GMap.NET.PointLatLng((double)Books.Rows[listBox.SelectedIndex]["main_y"], (double)Books.Rows[listBox.SelectedIndex]["main_x"], 0);
+                mainWindow.MainMap.Position = new GMap.NET.PointLatLng((double)Books.Rows[listBox.SelectedIndex]["main_y"], (double)Books.Rows[listBox.SelectedIndex]["main_x"]);
                 mainWindow.MainMap.Zoom = (double)Books.Rows[listBox.SelectedIndex]["main_z"];
-                mainWindow.SubMap.Position = new GMap.NET.PointLatLng((double)Books.Rows[listBox.SelectedIndex]["sub_y"], (double)Books.Rows[listBox.SelectedIndex]["sub_x"], 0);
+                mainWindow.SubMap.Position = new GMap.NET.PointLatLng((double)Books.Rows[listBox.SelectedIndex]["sub_y"], (double)Books.Rows[listBox.SelectedIndex]["sub_x"]);
                 mainWindow.SubMap.Zoom = (double)Books.Rows[listBox.SelectedIndex]["sub_z"];
 
             }
