@@ -120,7 +120,7 @@ namespace LinesMan
             RibbonWindow_Activated(null, null);
 
             //メインのMAPを定義
-            MainMap.MapProvider = OpenCycleLandscapeMapProvider.Instance as GMapProvider;
+            MainMap.MapProvider = OpenCycleLandscapeMapProvider.Instance;
             MainMap.Position = new GMap.NET.PointLatLng(Properties.Settings.Default.StartY, Properties.Settings.Default.StartX);
             MainMap.MaxZoom = 17;
             MainMap.Zoom = Properties.Settings.Default.StartZMain;
@@ -128,7 +128,7 @@ namespace LinesMan
             MainMap.DragButton = MouseButton.Right;
 
             //サブのMAPを定義
-            SubMap.MapProvider = OpenCycleMapProvider.Instance as GMapProvider;
+            SubMap.MapProvider = OpenCycleMapProvider.Instance;
             SubMap.Position = new GMap.NET.PointLatLng(Properties.Settings.Default.StartY, Properties.Settings.Default.StartX);
             SubMap.MaxZoom = 17;
             SubMap.Zoom = Properties.Settings.Default.StartZSub;
@@ -1229,9 +1229,7 @@ namespace LinesMan
         /// </summary>
         private void RegNewData(string FullPath)
         {
-            string title = Path.GetFileNameWithoutExtension(FullPath);
-
-            title = "";
+            string title = "";
             OnDropWindow od;
             for (; ; )
             {
@@ -2694,8 +2692,8 @@ namespace LinesMan
                     Zoom = 1d;
                 }
 
-                double wid = (double)X.ImageSource.Width;
-                double hig = (double)X.ImageSource.Height;
+                double wid = X.ImageSource.Width;
+                double hig = X.ImageSource.Height;
 
                 double posX = CenterX - wid * Zoom * 0.5;
                 double posY = CenterY - hig * Zoom * 0.5;
@@ -3237,8 +3235,8 @@ namespace LinesMan
                     CDEF.txtAry = new List<TXTDef>();
                     CDEF.fldAry = new List<string>();
 
-                    CDEF.name = csv.Attributes["name"].Value.ToString();
-                    CDEF.HDR = csv.Attributes["hdr"].Value.ToString();
+                    CDEF.name = csv.Attributes["name"].Value;
+                    CDEF.HDR = csv.Attributes["hdr"].Value;
 
                     foreach (System.Xml.XmlNode itm in csv.ChildNodes)
                     {
@@ -3246,7 +3244,7 @@ namespace LinesMan
                         switch (itm.Name)
                         {
                             case "coordinate":
-                                CDEF.qDMS = ("DMS" == itm.Attributes["type"].Value.ToString());
+                                CDEF.qDMS = ("DMS" == itm.Attributes["type"].Value);
                                 foreach (System.Xml.XmlNode crd in itm.ChildNodes)
                                 {
                                     switch (crd.Name)
@@ -3282,25 +3280,25 @@ namespace LinesMan
                                 break;
                             case "icon":
                                 {
-                                    CDEF.icn_path = itm.Attributes["path"].Value.ToString();
-                                    CDEF.icn_offsetX = double.Parse(itm.Attributes["offsetx"].Value.ToString());
-                                    CDEF.icn_offsetY = double.Parse(itm.Attributes["offsety"].Value.ToString());
+                                    CDEF.icn_path = itm.Attributes["path"].Value;
+                                    CDEF.icn_offsetX = double.Parse(itm.Attributes["offsetx"].Value);
+                                    CDEF.icn_offsetY = double.Parse(itm.Attributes["offsety"].Value);
                                 }
                                 break;
                             case "text":
                                 {
                                     TXTDef TDF = new TXTDef();
-                                    TDF.txt_text = itm.Attributes["val"].Value.ToString();
+                                    TDF.txt_text = itm.Attributes["val"].Value;
 
-                                    int cd = System.Convert.ToInt32(itm.Attributes["color"].Value.ToString(), 16);
+                                    int cd = System.Convert.ToInt32(itm.Attributes["color"].Value, 16);
                                     TDF.txt_col_R = (byte)(0xff & (cd >> 0x10));
                                     TDF.txt_col_G = (byte)(0xff & (cd >> 8));
                                     TDF.txt_col_B = (byte)(0xff & cd);
 
-                                    TDF.txt_size = double.Parse(itm.Attributes["size"].Value.ToString());
-                                    TDF.txt_layout = itm.Attributes["layout"].Value.ToString();
-                                    TDF.txt_offsetX = double.Parse(itm.Attributes["offsetx"].Value.ToString());
-                                    TDF.txt_offsetY = double.Parse(itm.Attributes["offsety"].Value.ToString());
+                                    TDF.txt_size = double.Parse(itm.Attributes["size"].Value);
+                                    TDF.txt_layout = itm.Attributes["layout"].Value;
+                                    TDF.txt_offsetX = double.Parse(itm.Attributes["offsetx"].Value);
+                                    TDF.txt_offsetY = double.Parse(itm.Attributes["offsety"].Value);
                                     CDEF.txtAry.Add(TDF);
                                 }
                                 break;

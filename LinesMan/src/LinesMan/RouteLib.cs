@@ -6,7 +6,7 @@ namespace LinesMan
   class RouteLib
   {
     /// <summary>
-    /// Later in this class, E_Dist and getAngle use the shorter PI field instead of this constant.
+    /// Later in this class, E_Dist uses the shorter PI field instead of this constant.
     /// </summary>
     private const double pi  = System.Math.PI;//3.141592653589793;
 
@@ -295,7 +295,7 @@ namespace LinesMan
       double dx = x2 - x1;
       double dy = y2 - y1;
 
-      double dis = Math.Sqrt(Math.Pow(dx, (double)2) + Math.Pow(dy, (double)2));
+      double dis = Math.Sqrt(Math.Pow(dx, 2) + Math.Pow(dy, 2));
 
       if (Math.Abs(dis) <= 0.00000000001)
       {
